@@ -73,19 +73,19 @@ namespace IxmeDex.Service
                 uuid);
         }
 
-        public static void PrintProcessingStarted(this AppLogService appLog, string printerName, int pageCount, string printMode, string pageRanges, bool duplexEnabled, string duplexOrientation, string uuid)
+        public static void PrintProcessingStarted(this AppLogService appLog, string printerName, int pageCount, string printMode, string pageRanges, bool duplexEnabled, string duplexOrientation, string jobUuid)
         {
             appLog.Info(
                 Constants.EventPrintJobProcessingStarted,
                 $"Full document print started: {pageCount} pages to {printerName}",
                 TelemetryContextFactory.PrintJob(printerName, pageCount, printMode, pageRanges, duplexEnabled, duplexOrientation),
-                uuid);
+                jobUuid);
         }
 
         /// <summary>
         /// The print mode is fixed to "chunked" here.
         /// </summary>
-        public static void ChunkedPrintProcessingStarted(this AppLogService appLog, string printerName, int pageCount, string pageRanges, int totalChunks, int pagesPerChunk, int delayBetweenChunksMs, bool duplexEnabled, string duplexOrientation, string uuid)
+        public static void ChunkedPrintProcessingStarted(this AppLogService appLog, string printerName, int pageCount, string pageRanges, int totalChunks, int pagesPerChunk, int delayBetweenChunksMs, bool duplexEnabled, string duplexOrientation, string jobUuid)
         {
             appLog.Info(
                 Constants.EventPrintJobProcessingStarted,
@@ -100,7 +100,7 @@ namespace IxmeDex.Service
                     totalChunks: totalChunks,
                     pagesPerChunk: pagesPerChunk,
                     delayBetweenChunksMs: delayBetweenChunksMs),
-                uuid);
+                jobUuid);
         }
 
         public static void PrintJobCompleted(this AppLogService appLog, PrintJobCompletionTelemetry completion, string uuid)
@@ -126,35 +126,35 @@ namespace IxmeDex.Service
                 uuid);
         }
 
-        public static void PrintFailure(this AppLogService appLog, string message, Exception exception, string printerName, int? pageCount, string errorCode, string printMode, double? documentSizeMb, string uuid, Dictionary<string, object> additionalData = null)
+        public static void PrintFailure(this AppLogService appLog, string message, Exception exception, string printerName, int? pageCount, string exceptionKind, string printMode, double? documentSizeMb, string jobUuid, Dictionary<string, object> extras = null)
         {
             appLog.Error(
                 Constants.EventPrintFailed,
                 message,
                 exception,
-                TelemetryContextFactory.PrintFailure(printerName, pageCount, errorCode, printMode, documentSizeMb, additionalData),
-                uuid);
+                TelemetryContextFactory.PrintFailure(printerName, pageCount, exceptionKind, printMode, documentSizeMb, extras),
+                jobUuid);
         }
 
-        public static void PrintToFileDetected(this AppLogService appLog, string printerName, string printMode, int totalPages, string message, string uuid)
+        public static void PrintToFileDetected(this AppLogService appLog, string printerName, string printMode, int pageCount, string notes, string jobUuid)
         {
             appLog.Warning(
                 Constants.EventPrintToFileDetected,
-                message,
-                TelemetryContextFactory.PrintToFile(printerName, printMode, totalPages),
-                uuid);
+                notes,
+                TelemetryContextFactory.PrintToFile(printerName, printMode, pageCount),
+                jobUuid);
         }
 
         /// <summary>
         /// Mode is fixed to "optimized_full_document" to separate it from chunk cancellations.
         /// </summary>
-        public static void OptimizedPrintCanceled(this AppLogService appLog, string printerName, int totalPages, int pagesPrinted, string uuid)
+        public static void OptimizedPrintCanceled(this AppLogService appLog, string printerName, int totalPages, int pagesPrinted, string jobUuid)
         {
             appLog.Warning(
                 Constants.EventChunkPrintCanceled,
                 "Optimized full document print job was canceled",
                 TelemetryContextFactory.PrintCanceled(printerName, "optimized_full_document", totalPages, pagesPrinted),
-                uuid);
+                jobUuid);
         }
 
         public static void PrintEventFailed(this AppLogService appLog, string eventName, string message, Exception exception, string printerName, string errorCode, string printMode, int totalPages, string uuid, int? pagesPrinted = null)
@@ -183,7 +183,7 @@ namespace IxmeDex.Service
                 uuid);
         }
 
-        public static void OptimizedEndPrintFailed(this AppLogService appLog, string printerName, int totalPages, int pagesPrinted, Exception exception, string uuid)
+        public static void OptimizedEndPrintFailed(this AppLogService appLog, string printerName, int totalPages, int pagesPrinted, Exception exception, string jobUuid)
         {
             appLog.PrintEventFailed(
                 Constants.EventChunkEndPrintError,
@@ -193,7 +193,7 @@ namespace IxmeDex.Service
                 exception.GetType().Name,
                 "optimized_full_document",
                 totalPages,
-                uuid,
+                jobUuid,
                 pagesPrinted);
         }
 

@@ -12,16 +12,6 @@ using IxmeDex.Utils;
 
 namespace IxmeDex.Service
 {
-    /// <summary>
-    /// The item type selects which sender method runs and so which event type string is sent.
-    /// </summary>
-    internal enum TelemetryQueueItemType
-    {
-        Info,
-        Warning,
-        Error
-    }
-
     internal class TelemetryQueueItem
     {
         public TelemetryQueueItemType Type { get; }
