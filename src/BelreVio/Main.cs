@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime;
 using System.Runtime.Remoting.Messaging;
 using System.Windows.Forms;
+using IxmeDex;
 using IxmeDex.Enum;
 using IxmeDex.Models;
 using IxmeDex.Service;
@@ -51,7 +52,7 @@ namespace BelreVio
         private Label PageRangeHintLabel;
 
         private string redeemKey = string.Empty;
-        private readonly Config _config = new Config();
+        private readonly Config _config = new Config(Properties.Settings.Default.BaseApiUrl);
 
         public Main()
         {
@@ -163,6 +164,8 @@ namespace BelreVio
         private void DownloadBtn_Click(object sender, EventArgs e)
         {
             if (!ValidateDownloadKey()) return;
+            ToggleUTControls(false);
+            redeemKey = DownloadKey.Text;
             backgroundWorker = CreateBackgroundWorker(
                 BackgroundWorker_DoWork,
                 BackgroundWorker_RunWorkerCompleted,
@@ -188,26 +191,23 @@ namespace BelreVio
                     GetCurrentUuid());
                 HandleDownloadError("An error occurred: " + e.Error.Message);
             }
-            else
+            else if (!e.Cancelled)
             {
                 progressBar.Value = 100;
-                MessagesStatus.Text = "Download completed.";
             }
             ToggleUTControls(true);
         }
 
         /// <summary>
-        /// Runs on the worker thread, yet it touches controls directly (toggling controls, reading
-        /// DownloadKey.Text, setting pdfViewer.Document). Any exception is logged and rethrown so
-        /// that RunWorkerCompleted receives it in e.Error.
+        /// Runs on the worker thread; the click handler disables the controls and reads the key,
+        /// and the viewer and dialogs are reached through InvokeIfRequired. Any exception is
+        /// logged and rethrown so that RunWorkerCompleted receives it in e.Error.
         /// </summary>
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
-                ToggleUTControls(false);
                 _downloadService = new DownloadService(_config, _appLog);
-                redeemKey = DownloadKey.Text;
                 string passwordKey = ProcessPassword(redeemKey);
                 Action<int> reportProgress = percent => backgroundWorker.ReportProgress(percent);
 
@@ -238,16 +238,19 @@ namespace BelreVio
                     // OriganlPdfDocument, so the preview limit never caps what is printed.
                     _pdfDocumentService.LimitPages(_config.PreviewPagesLimit);
 
-                    pdfViewer.Document = _pdfDocumentService.LimitedPdfDocument;
-                    pdfViewer.ZoomMode = PdfViewerZoomMode.FitWidth;
+                    InvokeIfRequired(() =>
+                    {
+                        pdfViewer.Document = _pdfDocumentService.LimitedPdfDocument;
+                        pdfViewer.ZoomMode = PdfViewerZoomMode.FitWidth;
+                    });
                     SetMessageStatus("Downloaded: " + result.Filename);
                 }
                 else
                 {
-                    // Called from DoWork, so the message box opens on the worker thread. The
-                    // worker then completes without error, which means RunWorkerCompleted still
-                    // reports "Download completed."
-                    HandleDownloadError(result.Message);
+                    // The message box opens on the UI thread. The worker is then marked canceled,
+                    // so RunWorkerCompleted leaves the status and the bar as they are.
+                    InvokeIfRequired(() => HandleDownloadError(result.Message));
+                    e.Cancel = true;
                 }
             }
             catch (Exception ex)

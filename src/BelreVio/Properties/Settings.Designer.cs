@@ -11,5 +11,14 @@ namespace BelreVio.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://live.printagent.example")]
+        public string BaseApiUrl {
+            get {
+                return ((string)(this["BaseApiUrl"]));
+            }
+        }
     }
 }
