@@ -117,7 +117,7 @@ namespace IxmeDex.Service
             }
             finally
             {
-                _setPrintButtonEnabled.Invoke(false);
+                _setPrintButtonEnabled.Invoke(true);
             }
         }
 
@@ -372,9 +372,10 @@ namespace IxmeDex.Service
 
         private void SetupPrintEventHandlers(PrintDocument printDocument, PrintOptions options, int chunkIndex, int totalChunks, int startPage, int endPage, PrintExecutionState executionState)
         {
+            int currentDisplayPage = startPage - 1;
             printDocument.PrintPage += (s, e) =>
             {
-                int currentDisplayPage = e.PageSettings.PrinterSettings.FromPage + e.PageSettings.PrinterSettings.ToPage - 1;
+                currentDisplayPage++;
                 _setMessageStatus.Invoke($"Printing page {currentDisplayPage} (chunk {chunkIndex + 1}/{totalChunks})...");
             };
 
