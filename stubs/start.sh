@@ -14,21 +14,15 @@ mkdir -p "$state/documents" "$state/office"
 chmod 1777 "$state/office"
 cp "$root"/stubs/PrintService/documents/*.pdf "$state/documents/"
 
-# CUPS writes to a file: device only with FileDevice on.
-if ! grep -q '^FileDevice Yes' /etc/cups/cups-files.conf; then
-    echo 'FileDevice Yes' >> /etc/cups/cups-files.conf
-    pkill -x cupsd || true
-    sleep 1
-fi
 if ! lpstat -r 2>/dev/null | grep -q 'scheduler is running'; then
     mkdir -p /run/cups
     /usr/sbin/cupsd
 fi
 install -m 0700 "$root/stubs/office-backend.sh" /usr/lib/cups/backend/office
 ppd=/usr/share/ppd/cupsfilters/Generic-PDF_Printer-PDF.ppd
-lpadmin -p Office_Laser -E -v "office:$state/office" -P "$ppd"
+lpadmin -p Office_Laser -E -v "office:$state/office" -P "$ppd" 2>/dev/null
 lpoptions -p Office_Laser -o Duplex=None >/dev/null
-lpadmin -p PDF -E -v file:/dev/null -P "$ppd"
+lpadmin -p PDF -E -v file:/dev/null -P "$ppd" 2>/dev/null
 
 if [ ! -f "$state/cert.pfx" ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
