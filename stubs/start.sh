@@ -24,8 +24,10 @@ lpadmin -p Office_Laser -E -v "office:$state/office" -P "$ppd" 2>/dev/null
 lpoptions -p Office_Laser -o Duplex=None >/dev/null
 lpadmin -p PDF -E -v file:/dev/null -P "$ppd" 2>/dev/null
 
+# Each certificate gets a subject of its own, so that Mono never confuses it with one that an
+# earlier clone had it trust.
 if [ ! -f "$state/cert.pfx" ]; then
-    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/O=Print service stand-in/CN=localhost/serialNumber=$(date +%s%N)" \
         -addext 'subjectAltName=DNS:localhost,IP:127.0.0.1,DNS:127.0.0.1' \
         -addext 'basicConstraints=critical,CA:TRUE' \
         -keyout "$state/cert.key" -out "$state/cert.pem" 2>/dev/null
