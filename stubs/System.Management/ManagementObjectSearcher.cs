@@ -19,7 +19,7 @@ namespace System.Management
             QueryString = queryString;
         }
 
-        public string QueryString { get; }
+        internal string QueryString { get; }
     }
 
     public class ManagementObject
