@@ -26,7 +26,6 @@ namespace PdfiumViewer
 
         private readonly Dictionary<int, Bitmap> _renderedPages = new Dictionary<int, Bitmap>();
         private PdfDocument _document;
-        private PdfViewerZoomMode _zoomMode;
 
         public PdfViewer()
         {
@@ -45,15 +44,8 @@ namespace PdfiumViewer
             }
         }
 
-        public PdfViewerZoomMode ZoomMode
-        {
-            get => _zoomMode;
-            set
-            {
-                _zoomMode = value;
-                UpdateLayout();
-            }
-        }
+        // FitWidth is the only mode, so setting it changes nothing in the layout.
+        public PdfViewerZoomMode ZoomMode { get; set; }
 
         public PdfPrintMode DefaultPrintMode { get; set; }
 
