@@ -32,6 +32,8 @@ namespace IxmeDex.Tests
             Assert.Equal("Document printed successfully!", _statuses.Last());
             Assert.Empty(_dialogs);
             Assert.Equal(3, PrintedPages(jobs, 2));
+            Assert.All(Directory.GetFiles(StandIns.OfficeJobs, "*.options").Where(f => !jobs.Contains(Path.ChangeExtension(f, ".pdf"))),
+                options => Assert.Contains("Duplex=None", File.ReadAllText(options)));
             Assert.True(_printButton.Last());
             var completed = StandIns.Telemetry(_uuid).Single(log => (string)log["event_name"] == "PrintJobCompleted");
             Assert.Equal(3, (int)completed["context"]["additional_data"]["pages_printed"]);

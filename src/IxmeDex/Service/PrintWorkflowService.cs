@@ -238,7 +238,7 @@ namespace IxmeDex.Service
 
         private void ConfigureDuplexSettings(PrintDocument printDocument, PrintOptions options)
         {
-            printDocument.PrinterSettings.Duplex = options.DuplexEnabled ? Duplex.Vertical : Duplex.Default;
+            printDocument.PrinterSettings.Duplex = options.DuplexEnabled ? Duplex.Vertical : Duplex.Simplex;
         }
 
         private void SetupOptimizedPrintEventHandlers(PrintDocument printDocument, PrintOptions options, int totalPages, PrintExecutionState executionState)
