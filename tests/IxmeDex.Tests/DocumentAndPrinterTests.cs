@@ -17,6 +17,10 @@ namespace IxmeDex.Tests
 
                 Assert.Equal(12, service.OriganlPdfDocument.PageCount);
                 Assert.Equal(10, service.LimitedPdfDocument.PageCount);
+
+                service.LimitPages(-1);
+                Assert.Equal(0, service.LimitedPdfDocument.PageCount);
+                Assert.Equal(12, service.OriganlPdfDocument.PageCount);
             }
         }
 

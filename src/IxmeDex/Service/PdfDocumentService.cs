@@ -40,7 +40,7 @@ namespace IxmeDex.Service
                 return;
             }
 
-            while (LimitedPdfDocument.PageCount > maxPages)
+            while (LimitedPdfDocument.PageCount > Math.Max(maxPages, 0))
             {
                 LimitedPdfDocument.DeletePage(LimitedPdfDocument.PageCount - 1);
             }
