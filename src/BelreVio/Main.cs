@@ -214,8 +214,10 @@ namespace BelreVio
                 backgroundWorker.ReportProgress(10);
                 var result = _downloadService.Download(redeemKey, passwordKey, reportProgress);
 
-                // Earlier documents are disposed before the outcome is known, so a failed download
-                // also clears the previous preview state.
+                // The viewer lets go of the earlier preview, and the earlier documents and data are
+                // dropped before the outcome is known, so a failed download also clears them.
+                InvokeIfRequired(() => pdfViewer.Document = null);
+                _unzippedData = null;
                 _pdfDocumentService.DisposeAll();
                 if (result.Success && result.UnzippedData != null)
                 {
