@@ -207,6 +207,7 @@ namespace BelreVio
         {
             try
             {
+                ((IDisposable)_downloadService)?.Dispose();
                 _downloadService = new DownloadService(_config, _appLog);
                 string passwordKey = ProcessPassword(redeemKey);
                 Action<int> reportProgress = percent => backgroundWorker.ReportProgress(percent);
