@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace IxmeDex.Models
@@ -47,7 +48,7 @@ namespace IxmeDex.Models
             Context = new TelemetryContext();
             // This is UTC in second precision with a literal Z suffix, for example
             // 2000-01-02T03:04:05Z.
-            ClientTimestamp = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            ClientTimestamp = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
         }
 
         public TelemetryLog(string deviceId, string version, string type, string eventName, string message, string uuid = null) : this()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -234,7 +235,7 @@ namespace IxmeDex.Service
                     }
 
                     // Set client timestamp
-                    telemetryLog.ClientTimestamp = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    telemetryLog.ClientTimestamp = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
 
                     var json = JsonConvert.SerializeObject(telemetryLog, Formatting.Indented);
                     var content = new StringContent(json, Encoding.UTF8, Constants.TelemetryContentType);
