@@ -95,9 +95,17 @@ namespace IxmeDex.Service
             }
 
             // TryAdd with no timeout returns immediately, so it never blocks a print or UI thread.
-            if (!_queue.TryAdd(item))
+            try
             {
-                Log.Warning("Telemetry queue is full. Dropping telemetry event: {EventName}", item.EventName);
+                if (!_queue.TryAdd(item))
+                {
+                    Log.Warning("Telemetry queue is full. Dropping telemetry event: {EventName}", item.EventName);
+                }
+            }
+            catch (InvalidOperationException)
+            {
+                // Dispose closed the queue after the check above.
+                Log.Warning("Telemetry queue is closed. Dropping telemetry event: {EventName}", item.EventName);
             }
         }
 
