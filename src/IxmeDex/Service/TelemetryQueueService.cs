@@ -280,9 +280,8 @@ namespace IxmeDex.Service
                 TelemetryResult result = null;
                 var attempt = 0;
 
-                // If MaxRetryAttempts is 0 or less, no attempt is made, result stays null and the
-                // check below throws.
-                while (attempt < _config.MaxRetryAttempts)
+                // One attempt is always made, even when MaxRetryAttempts is 0 or less.
+                while (attempt == 0 || attempt < _config.MaxRetryAttempts)
                 {
                     attempt++;
                     result = await SendTelemetryAsync(telemetryLog);
