@@ -97,8 +97,9 @@ namespace System.Management
                 case "win32_printer":
                     return CupsQueues();
                 case "win32_bios":
-                case "win32_computersystemproduct":
                     return Dmi(("SerialNumber", "product_serial"));
+                case "win32_computersystemproduct":
+                    return Dmi(("IdentifyingNumber", "product_serial"));
                 case "win32_baseboard":
                     return Dmi(("SerialNumber", "board_serial"));
                 case "win32_computersystem":

@@ -113,11 +113,11 @@ namespace IxmeDex.Utils
         {
             try
             {
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT SerialNumber FROM Win32_ComputerSystemProduct"))
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT IdentifyingNumber FROM Win32_ComputerSystemProduct"))
                 {
                     foreach (ManagementObject obj in searcher.Get())
                     {
-                        string serial = obj["SerialNumber"]?.ToString();
+                        string serial = obj["IdentifyingNumber"]?.ToString();
                         if (!string.IsNullOrEmpty(serial) && serial != "To be filled by O.E.M." && serial != "System Serial Number")
                         {
                             return serial.Trim();
