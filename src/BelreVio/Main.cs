@@ -238,7 +238,7 @@ namespace BelreVio
                         throw new InvalidOperationException("Failed to process the downloaded file. It might be corrupted.", ex);
                     }
                     // The viewer only shows the limited preview copy. Printing always uses
-                    // OriganlPdfDocument, so the preview limit never caps what is printed.
+                    // OriginalPdfDocument, so the preview limit never caps what is printed.
                     _pdfDocumentService.LimitPages(_config.PreviewPagesLimit);
 
                     InvokeIfRequired(() =>
@@ -302,7 +302,7 @@ namespace BelreVio
             string pageRangeError;
             if (!_pageRangeService.TryParsePageRanges(
                 PageRangeTextBox.Text,
-                _pdfDocumentService.OriganlPdfDocument.PageCount,
+                _pdfDocumentService.OriginalPdfDocument.PageCount,
                 out var selectedPageRanges,
                 out pageRangeError))
             {
@@ -333,7 +333,7 @@ namespace BelreVio
                     {
                         var options = new PrintOptions
                         {
-                            PdfDocument = _pdfDocumentService.OriganlPdfDocument,
+                            PdfDocument = _pdfDocumentService.OriginalPdfDocument,
                             PrinterName = selectedPrinter,
                             PageRanges = selectedPageRanges,
                             DuplexEnabled = DublexPrinterChecker.Checked,
@@ -355,7 +355,7 @@ namespace BelreVio
                     $"Printing failed: {ex.Message}",
                     ex,
                     selectedPrinter,
-                    _pdfDocumentService.OriganlPdfDocument?.PageCount,
+                    _pdfDocumentService.OriginalPdfDocument?.PageCount,
                     GetCurrentUuid());
                 ShowErrorMessage("Printing failed: " + ex.Message, "Print Error");
             }
@@ -456,7 +456,7 @@ namespace BelreVio
 
         private bool ValidatePdfDocument()
         {
-            if (_pdfDocumentService.OriganlPdfDocument == null)
+            if (_pdfDocumentService.OriginalPdfDocument == null)
             {
                 ShowErrorMessage("No PDF loaded to print.", "Print Error");
                 return false;

@@ -15,12 +15,12 @@ namespace IxmeDex.Tests
                 service.LoadDocuments(File.ReadAllBytes(StandIns.SamplePdf));
                 service.LimitPages(10);
 
-                Assert.Equal(12, service.OriganlPdfDocument.PageCount);
+                Assert.Equal(12, service.OriginalPdfDocument.PageCount);
                 Assert.Equal(10, service.LimitedPdfDocument.PageCount);
 
                 service.LimitPages(-1);
                 Assert.Equal(0, service.LimitedPdfDocument.PageCount);
-                Assert.Equal(12, service.OriganlPdfDocument.PageCount);
+                Assert.Equal(12, service.OriginalPdfDocument.PageCount);
             }
         }
 

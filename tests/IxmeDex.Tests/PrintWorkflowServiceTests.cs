@@ -84,7 +84,7 @@ namespace IxmeDex.Tests
                 var download = new DownloadService(_config, appLog);
                 var data = download.Download(key, "KEY").UnzippedData;
                 documents.LoadDocuments(data);
-                pageRangeService.TryParsePageRanges(pages, documents.OriganlPdfDocument.PageCount, out var ranges, out _);
+                pageRangeService.TryParsePageRanges(pages, documents.OriginalPdfDocument.PageCount, out var ranges, out _);
 
                 new PrintWorkflowService(
                     _config,
@@ -97,7 +97,7 @@ namespace IxmeDex.Tests
                     redeemKey => download.Redeem(redeemKey),
                     () => _uuid).Print(new PrintOptions
                     {
-                        PdfDocument = documents.OriganlPdfDocument,
+                        PdfDocument = documents.OriginalPdfDocument,
                         PrinterName = printerName,
                         PageRanges = ranges,
                         RedeemKey = key,

@@ -8,7 +8,7 @@ namespace IxmeDex.Service
     {
         public MemoryStream PdfStream { get; private set; }
 
-        public PdfDocument OriganlPdfDocument { get; private set; }
+        public PdfDocument OriginalPdfDocument { get; private set; }
 
         public PdfDocument LimitedPdfDocument { get; private set; }
 
@@ -20,7 +20,7 @@ namespace IxmeDex.Service
 
             // Both documents are loaded from the same stream, so the stream has to stay open for
             // as long as either document is in use.
-            OriganlPdfDocument = PdfDocument.Load(PdfStream);
+            OriginalPdfDocument = PdfDocument.Load(PdfStream);
             progressCallback?.Invoke(50);
 
             // A second, independent copy is loaded so that deleting pages from it leaves the
@@ -52,8 +52,8 @@ namespace IxmeDex.Service
             PdfStream?.Dispose();
             PdfStream = null;
 
-            OriganlPdfDocument?.Dispose();
-            OriganlPdfDocument = null;
+            OriginalPdfDocument?.Dispose();
+            OriginalPdfDocument = null;
 
             LimitedPdfDocument?.Dispose();
             LimitedPdfDocument = null;
