@@ -164,7 +164,7 @@ namespace BelreVio
         private void DownloadBtn_Click(object sender, EventArgs e)
         {
             if (!ValidateDownloadKey()) return;
-            ToggleUTControls(false);
+            ToggleUIControls(false);
             redeemKey = DownloadKey.Text;
             backgroundWorker = CreateBackgroundWorker(
                 BackgroundWorker_DoWork,
@@ -195,7 +195,7 @@ namespace BelreVio
             {
                 progressBar.Value = 100;
             }
-            ToggleUTControls(true);
+            ToggleUIControls(true);
         }
 
         /// <summary>
@@ -373,14 +373,14 @@ namespace BelreVio
         /// These controls are disabled during a download and re-enabled in RunWorkerCompleted,
         /// whether the download succeeded or failed.
         /// </summary>
-        private void ToggleUTControls(bool action)
+        private void ToggleUIControls(bool enabled)
         {
-            DownloadBtn.Enabled = action;
-            PrintPDfBtn.Enabled = action;
-            PasteCodeBtn.Enabled = action;
-            DownloadKey.Enabled = action;
-            PrinterList.Enabled = action;
-            PageRangeTextBox.Enabled = action;
+            DownloadBtn.Enabled = enabled;
+            PrintPDfBtn.Enabled = enabled;
+            PasteCodeBtn.Enabled = enabled;
+            DownloadKey.Enabled = enabled;
+            PrinterList.Enabled = enabled;
+            PageRangeTextBox.Enabled = enabled;
         }
 
         /// <summary>
