@@ -1,3 +1,4 @@
+using IxmeDex;
 using Serilog;
 using Serilog.Events;
 using System;
@@ -54,11 +55,9 @@ namespace BelreVio
 
         private static LogEventLevel GetMinimumLogLevel()
         {
-            var environmentName = "Production";
-
             // Debug logging applies only when the name matches "Staging" ignoring case; any other
             // value gives Information.
-            return string.Equals(environmentName, "Staging", StringComparison.OrdinalIgnoreCase)
+            return string.Equals(BuildInfo.BuildEnvironment, "Staging", StringComparison.OrdinalIgnoreCase)
                 ? LogEventLevel.Debug
                 : LogEventLevel.Information;
         }

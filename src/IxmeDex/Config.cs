@@ -86,7 +86,7 @@ namespace IxmeDex
         public Config(string baseApiUrl)
         {
             BaseApiUrl = baseApiUrl;
-            AppName = BuildVersionedAppName("Printer Agent - LanreNex");
+            AppName = BuildVersionedAppName(BuildInfo.AppName);
             DeviceId = IxmeDex.Utils.SystemInfoHelper.GetDeviceId();
         }
 
@@ -96,7 +96,7 @@ namespace IxmeDex
         public Config()
         {
             BaseApiUrl = "https://live.printagent.example";
-            AppName = BuildVersionedAppName("Printer Agent - LanreNex");
+            AppName = BuildVersionedAppName(BuildInfo.AppName);
             DeviceId = IxmeDex.Utils.SystemInfoHelper.GetDeviceId();
         }
 

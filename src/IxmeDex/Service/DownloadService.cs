@@ -35,7 +35,7 @@ namespace IxmeDex.Service
             {
                 // The key is inserted into the query string without escaping, so it must already
                 // be URL-safe.
-                string url = $"{_config.BaseApiUrl}/api/book_print/download?key={downloadKey}";
+                string url = $"{_config.BaseApiUrl}{Constants.DownloadApiEndpoint}?key={downloadKey}";
                 // Runs before any request is made; a non-HTTPS base URL throws here and ends up in
                 // the general catch as a failed result, not a propagated exception.
                 EnsureHttps(url);
@@ -152,7 +152,7 @@ namespace IxmeDex.Service
         {
             try
             {
-                string url = _config.BaseApiUrl + "/api/book_print/redeem";
+                string url = _config.BaseApiUrl + Constants.RedeemApiEndpoint;
                 EnsureHttps(url);
                 using (WebClient webClient = new WebClient())
                 {
