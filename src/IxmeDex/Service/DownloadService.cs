@@ -178,8 +178,7 @@ namespace IxmeDex.Service
 
         private ApiResult HandleRedeemWebException(WebException webEx)
         {
-            string errorMessage = GetHttpErrorMessage(webEx, "redemption");
-            return new ApiResult(false, errorMessage);
+            return new ApiResult(false, GetHttpErrorMessage(webEx, "redemption"));
         }
 
         private string GetHttpErrorMessage(WebException webEx, string operation)

@@ -82,8 +82,7 @@ namespace IxmeDex.Service
         /// </summary>
         public bool IsMemoryUsageHigh()
         {
-            var currentUsage = GetProcessMemoryUsageMB();
-            return currentUsage > _config.MemoryWarningThresholdMB;
+            return GetProcessMemoryUsageMB() > _config.MemoryWarningThresholdMB;
         }
 
         /// <summary>
@@ -91,8 +90,7 @@ namespace IxmeDex.Service
         /// </summary>
         public bool IsMemoryUsageCritical()
         {
-            var currentUsage = GetProcessMemoryUsageMB();
-            return currentUsage > _config.MemoryCriticalThresholdMB;
+            return GetProcessMemoryUsageMB() > _config.MemoryCriticalThresholdMB;
         }
 
         /// <summary>
