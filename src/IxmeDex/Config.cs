@@ -87,7 +87,7 @@ namespace IxmeDex
         {
             BaseApiUrl = baseApiUrl;
             AppName = BuildVersionedAppName(BuildInfo.AppName);
-            DeviceId = IxmeDex.Utils.SystemInfoHelper.GetDeviceId();
+            DeviceId = SystemInfoHelper.GetDeviceId();
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace IxmeDex
         {
             BaseApiUrl = "https://live.printagent.example";
             AppName = BuildVersionedAppName(BuildInfo.AppName);
-            DeviceId = IxmeDex.Utils.SystemInfoHelper.GetDeviceId();
+            DeviceId = SystemInfoHelper.GetDeviceId();
         }
 
         private static string BuildVersionedAppName(string configuredAppName)

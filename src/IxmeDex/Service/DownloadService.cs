@@ -17,7 +17,7 @@ namespace IxmeDex.Service
 
         public DownloadService(Config config, AppLogService appLog)
         {
-            this._config = config;
+            _config = config;
             _appLog = appLog;
         }
         
@@ -61,7 +61,7 @@ namespace IxmeDex.Service
                     
                     // Download the file
                     byte[] zipData = webClient.DownloadData(url);
-                    using (var zipStream = new System.IO.MemoryStream(zipData))
+                    using (var zipStream = new MemoryStream(zipData))
                     using (var zipFile = new ZipFile(zipStream))
                     {
                         // The password has to be set before GetInputStream is called, since that
@@ -91,7 +91,7 @@ namespace IxmeDex.Service
                         }
 
                         using (Stream entryStream = zipFile.GetInputStream(entry))
-                        using (var ms = new System.IO.MemoryStream())
+                        using (var ms = new MemoryStream())
                         {
                             // The whole entry is buffered in memory, so peak memory use is roughly
                             // the compressed archive plus the extracted document.

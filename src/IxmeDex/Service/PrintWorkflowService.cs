@@ -252,7 +252,7 @@ namespace IxmeDex.Service
                     _setMessageStatus.Invoke($"Starting optimized full document print ({totalPages} pages)...");
                     Log.Information("Optimized full document print job started.");
 
-                    if (e.PrintAction == System.Drawing.Printing.PrintAction.PrintToFile)
+                    if (e.PrintAction == PrintAction.PrintToFile)
                     {
                         e.Cancel = true;
                         executionState.WasCanceled = true;
@@ -386,7 +386,7 @@ namespace IxmeDex.Service
                     _setMessageStatus.Invoke($"Starting chunk {chunkIndex + 1}/{totalChunks} (pages {startPage}-{endPage})...");
                     Log.Information($"Chunk {chunkIndex + 1} print job started.");
 
-                    if (e.PrintAction == System.Drawing.Printing.PrintAction.PrintToFile)
+                    if (e.PrintAction == PrintAction.PrintToFile)
                     {
                         e.Cancel = true;
                         executionState.WasCanceled = true;

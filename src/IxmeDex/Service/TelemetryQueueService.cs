@@ -390,7 +390,7 @@ namespace IxmeDex.Service
             {
                 try
                 {
-                    var systemInfo = IxmeDex.Utils.SystemInfoHelper.GetSystemInfo();
+                    var systemInfo = SystemInfoHelper.GetSystemInfo();
                     
                     // Add system info to additional data
                     foreach (var kvp in systemInfo)
